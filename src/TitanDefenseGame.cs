@@ -267,7 +267,7 @@ public class TitanDefenseGame : MonoBehaviour
 		int row;
 		int column;
 		row = 0;
-		while (row <= 10) {
+		while (row <= 12) {
 			column = 0;
 			while (column <= 6) {
 				TroopGrid[row, column] = 0;
@@ -477,7 +477,7 @@ public class TitanDefenseGame : MonoBehaviour
 
 	public virtual void SaveProgress ()
 	{
-		PlayerPrefs.SetInt("gp", Gold);
+		PlayerPrefs.SetInt("gp", PendingGold);
 		PlayerPrefs.SetInt("sp", StoredPoints);
 		PlayerPrefs.SetInt("fd", Food);
 		PlayerPrefs.SetInt("dol", Dollars);
@@ -609,13 +609,13 @@ public class TitanDefenseGame : MonoBehaviour
 						TouchX = UnityBuiltins.parseInt(MouseHit.point.x + 0.5f);
 						TouchZ = UnityBuiltins.parseInt(MouseHit.point.z + 0.5f);
 						MonoBehaviour.print("mov:" + TouchX + "," + TouchZ);
-						if (!(TouchX < 0) && !(TouchZ < 0) && !(TouchX > 8) && !(TouchZ > 10) && TroopGrid[(int)TouchZ, (int)TouchX] > 0) {
+						if (!(TouchX < 0) && !(TouchZ < 0) && !(TouchX > 8) && !(TouchZ > 10) && TroopGrid[(int)TouchZ + RowOffset, (int)TouchX] > 0) {
 							if (TroopGridState[(int)TouchZ, (int)TouchX] == 0 || TroopGridState[(int)TouchZ, (int)TouchX] > 10) {
-								SelectedTroopType = TroopGrid[(int)TouchZ, (int)TouchX];
+								SelectedTroopType = TroopGrid[(int)TouchZ + RowOffset, (int)TouchX];
 								SpawnGridTiles();
-								RemoveTroopAt((int)(TouchX * 10), (int)(TouchZ * 10));
+								RemoveTroopAt((int)TouchX, (int)TouchZ + RowOffset);
 								DraggedTroop = (Transform)Instantiate(TroopPrefabs[SelectedTroopType], new Vector3(TouchX, 0f, UnityBuiltins.parseInt(TouchZ)), TroopPrefabs[SelectedTroopType].transform.rotation);
-								TroopGrid[(int)TouchZ, (int)TouchX] = 0;
+								TroopGrid[(int)TouchZ + RowOffset, (int)TouchX] = 0;
 							}
 						}
 					}
@@ -1226,6 +1226,7 @@ public class TitanDefenseGame : MonoBehaviour
 				while (productIndex <= 5) {
 					if (GUI.Button(new Rect(ScreenWidth * 0.3f, ScreenHeight * (productIndex + 1) * 0.1f, ScreenWidth * 0.4f, ScreenHeight * 0.1f), string.Empty + purchaseLabels[productIndex])) {
 						ShowPurchasePanel = productIndex + 1;
+						Store.Buy(ProductIds[productIndex - 1]);
 						return;
 					}
 					GUI.Label(new Rect(ScreenWidth * 0.3f, ScreenHeight * (productIndex + 1) * 0.1f, ScreenWidth * 0.075f, ScreenHeight * 0.075f), GoldIcon);
