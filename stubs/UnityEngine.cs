@@ -18,7 +18,6 @@ namespace UnityEngine
 
 	public struct Quaternion
 	{
-		public float x, y, z, w;
 	}
 
 	public struct Color
@@ -48,22 +47,22 @@ namespace UnityEngine
 	{
 		public virtual string name { get; set; }
 
-		// Copies the original's object (tag and parts) as "<name>(Clone)" at that place and gives back the copy's part of the original's type.
+		// Copies the original part's object (tag and parts) as "<name>(Clone)" at that place and gives back the copy's part of the original's type.
 		public static Object Instantiate (Object original, Vector3 position, Quaternion rotation)
 		{
-			GameObject source = original as GameObject ?? ((Component)original).gameObject;
+			GameObject source = ((Component)original).gameObject;
 			GameObject copy = new GameObject(source.name + "(Clone)") { tag = source.tag };
 			foreach (Component part in source.parts.Skip(1)) {
 				copy.Add(part.Copy());
 			}
 			copy.transform.position = position;
 			copy.transform.rotation = rotation;
-			return original is GameObject ? copy : copy.GetComponent(original.GetType());
+			return copy.GetComponent(original.GetType());
 		}
 
 		public static void Destroy (Object obj)
 		{
-			GameObject.scene.Remove(obj as GameObject ?? ((Component)obj).gameObject);
+			GameObject.scene.Remove((GameObject)obj);
 		}
 	}
 

@@ -67,6 +67,17 @@ public class GameTests : IDisposable
 		}
 	}
 
+	// Stage 18, where every troop is open, with the $ for these troops (slot, x, z) placed.
+	void StageWithEveryTroop (params (int slot, int x, int z)[] troops)
+	{
+		Start(("lv18", 1));
+		Play(18);
+		game.Dollars = 2000;
+		foreach (var (slot, x, z) in troops) {
+			Place(slot, x, z);
+		}
+	}
+
 	void Titan (int slot, int type, float x, float z)
 	{
 		game.EnemyTitans[slot] = (Transform)UnityEngine.Object.Instantiate(game.EnemyPrefabs[type], default, default);
@@ -228,14 +239,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void TroopsStrikeWhatTheirWeaponsReach ()
 	{
-		Start(("lv18", 1));
-		Play(18);
-		game.Dollars = 2000;
-		Place(5, 1, 2);
-		Place(1, 2, 2);
-		Place(4, 3, 2);
-		Place(6, 4, 2);
-		Place(8, 5, 2);
+		StageWithEveryTroop((5, 1, 2), (1, 2, 2), (4, 3, 2), (6, 4, 2), (8, 5, 2));
 		Titan(20, 3, 1, 3.9f);
 		Titan(21, 3, 2, 3.9f);
 		Titan(22, 3, 3, 2.5f);
@@ -248,15 +252,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void TitanWeaponsReachTheirCellsAndATroopBelowZeroIsRemoved ()
 	{
-		Start(("lv18", 1));
-		Play(18);
-		game.Dollars = 2000;
-		Place(1, 3, 5);
-		Place(2, 3, 4);
-		Place(3, 2, 6);
-		Place(4, 5, 5);
-		Place(5, 4, 6);
-		Place(7, 6, 4);
+		StageWithEveryTroop((1, 3, 5), (2, 3, 4), (3, 2, 6), (4, 5, 5), (5, 4, 6), (7, 6, 4));
 		int[,] before = (int[,])game.TroopHpGrid.Clone();
 		Titan(20, 8, 3, 5.5f);
 		Titan(21, 9, 5, 5.5f);
