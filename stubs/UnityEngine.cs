@@ -250,8 +250,12 @@ namespace UnityEngine
 			values = File.Exists(path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
 		}
 
+		// The file is written when a value changes (the game sets the same values every frame on some screens).
 		static void Set (string key, string value)
 		{
+			if (values.TryGetValue(key, out string old) && old == value) {
+				return;
+			}
 			values[key] = value;
 			File.WriteAllText(file, JsonSerializer.Serialize(values));
 		}
