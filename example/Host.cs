@@ -16,7 +16,6 @@ public class Host
 	{
 		GameObject.scene.Clear();
 		Time.time = 0f;
-		Input.mouseDown = Input.mouseUp = false;
 		Store.AnswerPaid(false);
 		PlayerPrefs.Open(prefsFile);
 		for (int i = 0; i <= 9; i++) {
