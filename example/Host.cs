@@ -30,6 +30,7 @@ public class Host
 		Game = new GameObject("Game").AddComponent<TitanDefenseGame>();
 		var tags = new Dictionary<string, string> { ["GridTilePrefab"] = "squ", ["ArrowPrefab"] = "arr", ["FirePrefab"] = "fire" };
 		var parts = new Dictionary<string, Type> { ["ExplosionEffect"] = typeof(ParticleSystem), ["CursorMarker"] = typeof(Renderer) };
+		var music = new Dictionary<string, string> { ["BackgroundMusic"] = "def", ["BattleMusic"] = "edgy" };
 		foreach (var field in typeof(TitanDefenseGame).GetFields()) {
 			if (field.FieldType == typeof(Transform)) {
 				Type[] fieldParts = parts.TryGetValue(field.Name, out Type part) ? new[] { part } : new Type[0];
@@ -37,7 +38,7 @@ public class Host
 			} else if (field.FieldType == typeof(Texture)) {
 				field.SetValue(Game, new Texture { name = field.Name });
 			} else if (field.FieldType == typeof(AudioSource) || field.FieldType == typeof(ParticleSystem)) {
-				field.SetValue(Game, Make(field.Name, "Untagged", default, field.FieldType).GetComponent(field.FieldType));
+				field.SetValue(Game, (music.TryGetValue(field.Name, out string source) ? GameObject.Find(source) : Make(field.Name, "Untagged", default, field.FieldType)).GetComponent(field.FieldType));
 			} else if (field.FieldType == typeof(string)) {
 				field.SetValue(Game, string.Empty);
 			}

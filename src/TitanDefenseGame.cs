@@ -1003,7 +1003,7 @@ public class TitanDefenseGame : MonoBehaviour
 				if (!(Mathf.Abs(EnemyX[enemy] / 10 - arrowColumn) >= 1f) && !(Mathf.Abs(EnemyZ[enemy] / 10 + RowOffset - arrowRow) > 2f) && EnemyHp[enemy] > 0) {
 					AttackCooldownGrid[arrowRow, arrowColumn] = 100;
 					HasArrowHit = 1;
-					EnemyHp[enemy] = EnemyHp[enemy] - CalculateDamage(8, TroopLevels[5]);
+					EnemyHp[enemy] = EnemyHp[enemy] - CalculateDamage(8, TroopLevels[6]);
 					MonoBehaviour.print("arr:" + TroopGrid[arrowRow, arrowColumn] + " x:" + arrowColumn + " z:" + arrowRow + " e:" + enemy + " eh:" + EnemyHp[enemy]);
 					if (EnemyHp[enemy] <= 0) {
 						KillEnemy(enemy);

@@ -113,10 +113,10 @@ public class GameTests : IDisposable
 	{
 		Start();
 		host.Tap(32, 800);
-		Assert.Equal((0f, 0f, 0f), (game.BattleMusic.volume, game.SoundEffectTen.volume, PlayerPrefs.GetFloat("se")));
+		Assert.Equal((0f, 0f, 0f, 0f), (GameObject.Find("def").audio.volume, GameObject.Find("edgy").audio.volume, game.SoundEffectTen.volume, PlayerPrefs.GetFloat("se")));
 		Assert.True(host.Shows("[SoundOffIcon]"));
 		host.Tap(32, 800);
-		Assert.Equal((0.5f, 0.5f), (game.BackgroundMusic.volume, PlayerPrefs.GetFloat("se")));
+		Assert.Equal((0.5f, 0.5f, 0.5f), (GameObject.Find("def").audio.volume, GameObject.Find("edgy").audio.volume, PlayerPrefs.GetFloat("se")));
 	}
 
 	[Fact]
@@ -240,13 +240,14 @@ public class GameTests : IDisposable
 	public void TroopsStrikeWhatTheirWeaponsReach ()
 	{
 		StageWithEveryTroop((5, 1, 2), (1, 2, 2), (4, 3, 2), (6, 4, 2), (8, 5, 2));
+		game.TroopLevels[6] = 5; // the Archer's arrows: 8 x 9 / 5
 		Titan(20, 3, 1, 3.9f);
 		Titan(21, 3, 2, 3.9f);
 		Titan(22, 3, 3, 2.5f);
 		Titan(23, 3, 4, 8f);
 		Titan(24, 3, 6, 3f);
 		host.Wait(30);
-		Assert.Equal(new[] { 80, 100, 100, 92, 85 }, game.EnemyHp[20..25]);
+		Assert.Equal(new[] { 80, 100, 100, 86, 85 }, game.EnemyHp[20..25]);
 	}
 
 	[Fact]
