@@ -287,6 +287,7 @@ public class TitanDefenseGame : MonoBehaviour
 		enemy = 1;
 		while (enemy < 30) {
 			EnemyType[enemy] = 0;
+			EnemyHp[enemy] = 0;
 			++enemy;
 		}
 	}
@@ -977,7 +978,7 @@ public class TitanDefenseGame : MonoBehaviour
 				}
 				if (AttackCooldownGrid[row, column] > 0) {
 					AttackCooldownGrid[row, column] = AttackCooldownGrid[row, column] - 1;
-					if (AttackCooldownGrid[row, column] == 250 && TroopGrid[row, column] == 8) {
+					if (AttackCooldownGrid[row, column] == 50 && TroopGrid[row, column] == 8) {
 						MonoBehaviour.print("ret:");
 						GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.position = new Vector3(column, 0f, row - 2);
 					}
@@ -1403,6 +1404,7 @@ public class TitanDefenseGame : MonoBehaviour
 								PendingGold = Gold - FoodCost;
 								Food = Food + FoodCost;
 								ShowFoodPrompt = 0;
+								SaveProgress();
 							}
 							else {
 								ShowPurchasePanel = 1;

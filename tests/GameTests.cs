@@ -154,6 +154,8 @@ public class GameTests : IDisposable
 		host.Tap(320, 688);
 		host.Wait(5);
 		Assert.Equal((30, 10, -1), (game.Food, game.Gold, game.CurrentLevel));
+		Start();
+		Assert.Equal((30, 10), (game.Food, game.Gold));
 	}
 
 	[Fact]
@@ -248,6 +250,8 @@ public class GameTests : IDisposable
 		Titan(24, 3, 6, 3f);
 		host.Wait(30);
 		Assert.Equal(new[] { 80, 100, 100, 86, 85 }, game.EnemyHp[20..25]);
+		host.Wait(30);
+		Assert.Equal((5f, 2f), (GameObject.Find("swo5,2,").transform.position.x, GameObject.Find("swo5,2,").transform.position.z));
 	}
 
 	[Fact]
@@ -316,7 +320,7 @@ public class GameTests : IDisposable
 			host.Frame();
 		}
 		Assert.True(host.Shows("Game Over"));
-		Assert.Equal((0, 0), (game.TroopGrid[11, x], TroopsOnField));
+		Assert.Equal((0, 0, 0), (game.TroopGrid[11, x], TroopsOnField, game.EnemyHp.Max()));
 		host.Tap(320, 528);
 		Assert.Equal(2, game.UpgradeMode);
 		host.Tap(592, 72);
