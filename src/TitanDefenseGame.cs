@@ -430,7 +430,7 @@ public class TitanDefenseGame : MonoBehaviour
 		RemainingWaveData = WaveData;
 		WaveNumber = 1;
 		MaxWaves = NextWaveCount();
-		CastleHp = CalculateDamage(1000, TroopLevels[0]);
+		CastleHp = ScaleByLevel(1000, TroopLevels[0]);
 		if (CurrentLevel > 0) {
 			wave = 1;
 			while (wave <= 8) {
@@ -563,7 +563,7 @@ public class TitanDefenseGame : MonoBehaviour
 		return nearestEnemy;
 	}
 	
-	public virtual int CalculateDamage (int baseValue, int level)
+	public virtual int ScaleByLevel (int baseValue, int level)
 	{
 		return baseValue * (4 + level) / 5;
 	}
@@ -677,7 +677,7 @@ public class TitanDefenseGame : MonoBehaviour
 				TroopCooldown[SelectedTroopType] = TroopCost[SelectedTroopType] + 300;
 				Dollars -= TroopCost[SelectedTroopType];
 				TroopGrid[(int)(TouchZ + 0.5f + RowOffset), (int)(TouchX + 0.5f)] = SelectedTroopType;
-				TroopHpGrid[(int)(TouchZ + 0.5f + RowOffset), (int)(TouchX + 0.5f)] = CalculateDamage(TroopHp[SelectedTroopType] * 2, TroopLevels[SelectedTroopType]);
+				TroopHpGrid[(int)(TouchZ + 0.5f + RowOffset), (int)(TouchX + 0.5f)] = ScaleByLevel(TroopHp[SelectedTroopType] * 2, TroopLevels[SelectedTroopType]);
 				SelectedTroopType = 0;
 				DraggedTroop = EmptyTransform;
 			}
@@ -965,8 +965,8 @@ public class TitanDefenseGame : MonoBehaviour
 							if (!(Mathf.Abs(EnemyX[enemy] / 10 - column) >= 1f) && !(Mathf.Abs(EnemyZ[enemy] / 10 + RowOffset - row) > TroopRange[TroopGrid[row, column]]) && EnemyHp[enemy] > 0 && TroopGrid[row, column] != 4) {
 								SoundEffectFive.Play();
 								AttackCooldownGrid[row, column] = 100;
-								EnemyHp[enemy] = EnemyHp[enemy] - CalculateDamage(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]);
-								MonoBehaviour.print("at -->" + TroopGrid[row, column] + " x:" + column + " z:" + row + " e:" + enemy + " dm:" + CalculateDamage(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]) + " eh:" + EnemyHp[enemy]);
+								EnemyHp[enemy] = EnemyHp[enemy] - ScaleByLevel(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]);
+								MonoBehaviour.print("at -->" + TroopGrid[row, column] + " x:" + column + " z:" + row + " e:" + enemy + " dm:" + ScaleByLevel(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]) + " eh:" + EnemyHp[enemy]);
 								GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.animation.Play("att");
 								if (EnemyHp[enemy] <= 0) {
 									KillEnemy(enemy);
@@ -1004,7 +1004,7 @@ public class TitanDefenseGame : MonoBehaviour
 				if (!(Mathf.Abs(EnemyX[enemy] / 10 - arrowColumn) >= 1f) && !(Mathf.Abs(EnemyZ[enemy] / 10 + RowOffset - arrowRow) > 2f) && EnemyHp[enemy] > 0) {
 					AttackCooldownGrid[arrowRow, arrowColumn] = 100;
 					HasArrowHit = 1;
-					EnemyHp[enemy] = EnemyHp[enemy] - CalculateDamage(8, TroopLevels[6]);
+					EnemyHp[enemy] = EnemyHp[enemy] - ScaleByLevel(8, TroopLevels[6]);
 					MonoBehaviour.print("arr:" + TroopGrid[arrowRow, arrowColumn] + " x:" + arrowColumn + " z:" + arrowRow + " e:" + enemy + " eh:" + EnemyHp[enemy]);
 					if (EnemyHp[enemy] <= 0) {
 						KillEnemy(enemy);
@@ -1097,7 +1097,7 @@ public class TitanDefenseGame : MonoBehaviour
 					HighestLevel = CurrentLevel;
 				}
 				WaveNumber = MaxWaves;
-				PendingGold = Gold + CastleHp * (95 + CurrentLevel * 5) / CalculateDamage(1000, TroopLevels[0]);
+				PendingGold = Gold + CastleHp * (95 + CurrentLevel * 5) / ScaleByLevel(1000, TroopLevels[0]);
 				GameState = 2;
 				GameObject.Find("edgy").audio.Stop();
 				SoundEffectEight.Play();
@@ -1165,7 +1165,7 @@ public class TitanDefenseGame : MonoBehaviour
 			GUI.Button(new Rect(ScreenWidth * 0.75f, 0, ScreenWidth * 0.25f, ScreenHeight * 0.05f), string.Empty);
 			GUI.DrawTexture(new Rect(ScreenWidth * 0.3f, ScreenWidth * 0.03f, ScreenWidth * 0.4f, ScreenHeight * 0.02f), TopBarImage);
 			GUI.color = new Color(1f, 1f, 1f, 1f);
-			GUI.DrawTexture(new Rect(ScreenWidth * 0.35f, ScreenHeight * 0.82f, ScreenWidth * (CastleHp * 0.3f / CalculateDamage(1000, TroopLevels[0])), ScreenHeight * 0.02f), HealthBarFill);
+			GUI.DrawTexture(new Rect(ScreenWidth * 0.35f, ScreenHeight * 0.82f, ScreenWidth * (CastleHp * 0.3f / ScaleByLevel(1000, TroopLevels[0])), ScreenHeight * 0.02f), HealthBarFill);
 			GUI.DrawTexture(new Rect(ScreenWidth * 0.34f, ScreenHeight * 0.82f, ScreenWidth * 0.32f, ScreenHeight * 0.02f), HealthBarFrame);
 			GUI.Label(new Rect(ScreenWidth * 0.4f, ScreenHeight * 0.82f, ScreenWidth * 0.32f, ScreenHeight * 0.04f), "City Wall " + CastleHp);
 			if (!(WaveProgress >= 0.4f * WaveNumber / MaxWaves)) {
@@ -1305,9 +1305,9 @@ public class TitanDefenseGame : MonoBehaviour
 					PlayerPrefs.SetInt("lv" + (CurrentLevel + 1), 1);
 					SaveProgress();
 					if (CurrentLevel == 20) {
-						GUI.Button(new Rect(ScreenWidth * 0.15f, ScreenHeight * 0.1f, ScreenWidth * 0.7f, ScreenHeight * 0.4f), ((UseJapanese != 0) ? ("\nクリア\nおめでとうございます！\n\nこの後のステージは\nアップデートで追加予定です\nぜひチェックしてください\nGold +" + (CastleHp * (95 + CurrentLevel * 5) / CalculateDamage(1000, TroopLevels[0]))) : "Thank you for playing!\n\nMore stages will be added\n\nPlease check for updates"));
+						GUI.Button(new Rect(ScreenWidth * 0.15f, ScreenHeight * 0.1f, ScreenWidth * 0.7f, ScreenHeight * 0.4f), ((UseJapanese != 0) ? ("\nクリア\nおめでとうございます！\n\nこの後のステージは\nアップデートで追加予定です\nぜひチェックしてください\nGold +" + (CastleHp * (95 + CurrentLevel * 5) / ScaleByLevel(1000, TroopLevels[0]))) : "Thank you for playing!\n\nMore stages will be added\n\nPlease check for updates"));
 					} else {
-						GUI.Button(new Rect(ScreenWidth * 0.2f, ScreenHeight * 0.1f, ScreenWidth * 0.6f, ScreenHeight * 0.3f), "\nStage Clear !!\n\nGold +" + (CastleHp * (95 + CurrentLevel * 5) / CalculateDamage(1000, TroopLevels[0])));
+						GUI.Button(new Rect(ScreenWidth * 0.2f, ScreenHeight * 0.1f, ScreenWidth * 0.6f, ScreenHeight * 0.3f), "\nStage Clear !!\n\nGold +" + (CastleHp * (95 + CurrentLevel * 5) / ScaleByLevel(1000, TroopLevels[0])));
 					}
 					if (GUI.Button(new Rect(ScreenWidth * 0.35f, ScreenHeight * 0.6f, ScreenWidth * 0.3f, ScreenWidth * 0.15f), "Continue")) {
 						GameState = 0;
