@@ -736,8 +736,8 @@ public class TitanDefenseGame : MonoBehaviour
 		if (TroopGrid[row, column] == 0) {
 			return;
 		}
-		MonoBehaviour.print("dm: " + TroopHpGrid[row, column] + "  " + column + "," + (row - 2));
-		Instantiate(HitParticles, new Vector3(column, 1f, row - 2), HitParticles.transform.rotation);
+		MonoBehaviour.print("dm: " + TroopHpGrid[row, column] + "  " + column + "," + (row - RowOffset));
+		Instantiate(HitParticles, new Vector3(column, 1f, row - RowOffset), HitParticles.transform.rotation);
 		TroopHpGrid[row, column] = TroopHpGrid[row, column] - EnemyAttackDamage[EnemyType[enemy]];
 		if (TroopHpGrid[row, column] < 0) {
 			TroopGrid[row, column] = 0;
@@ -937,23 +937,23 @@ public class TitanDefenseGame : MonoBehaviour
 						ArrowX[0] = column;
 						ArrowZ[0] = row - 1;
 						ArrowActive[0] = 1;
-						GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.animation.Play("att");
+						GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.animation.Play("att");
 						arrow = (Transform)Instantiate(ArrowPrefab, new Vector3(ArrowX[0], 0.5f, ArrowZ[0]), ArrowPrefab.transform.rotation);
 						arrow.name = "arr0";
 					}
 					else if (TroopGrid[row, column] == 8) {
-						enemy = FindTarget(column, row - 2, 1.5f);
+						enemy = FindTarget(column, row - RowOffset, 1.5f);
 						if (enemy >= 0) {
 							AttackCooldownGrid[row, column] = 99;
 							EnemyHp[enemy] = EnemyHp[enemy] - TroopAttack[TroopGrid[row, column]];
 							MonoBehaviour.print("mob:" + TroopGrid[row, column] + " x:" + column + " z:" + row + " e:" + enemy + " eh:" + EnemyHp[enemy]);
-							GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.animation.Play("att");
-							Vector3 troopPosition = GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.position;
+							GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.animation.Play("att");
+							Vector3 troopPosition = GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.position;
 							troopPosition.x = EnemyX[enemy] / 10f;
-							GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.position = troopPosition;
-							troopPosition = GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.position;
+							GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.position = troopPosition;
+							troopPosition = GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.position;
 							troopPosition.z = EnemyZ[enemy] / 10f;
-							GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.position = troopPosition;
+							GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.position = troopPosition;
 							if (EnemyHp[enemy] <= 0) {
 								KillEnemy(enemy);
 							}
@@ -967,7 +967,7 @@ public class TitanDefenseGame : MonoBehaviour
 								AttackCooldownGrid[row, column] = 100;
 								EnemyHp[enemy] = EnemyHp[enemy] - ScaleByLevel(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]);
 								MonoBehaviour.print("at -->" + TroopGrid[row, column] + " x:" + column + " z:" + row + " e:" + enemy + " dm:" + ScaleByLevel(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]) + " eh:" + EnemyHp[enemy]);
-								GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.animation.Play("att");
+								GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.animation.Play("att");
 								if (EnemyHp[enemy] <= 0) {
 									KillEnemy(enemy);
 								}
@@ -980,7 +980,7 @@ public class TitanDefenseGame : MonoBehaviour
 					AttackCooldownGrid[row, column] = AttackCooldownGrid[row, column] - 1;
 					if (AttackCooldownGrid[row, column] == 50 && TroopGrid[row, column] == 8) {
 						MonoBehaviour.print("ret:");
-						GameObject.Find("swo" + column + "," + (row - 2) + ",").transform.position = new Vector3(column, 0f, row - 2);
+						GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.position = new Vector3(column, 0f, row - RowOffset);
 					}
 				}
 				++column;
@@ -1059,8 +1059,8 @@ public class TitanDefenseGame : MonoBehaviour
 		index = 0;
 		while (index < troops.Length) {
 			if (column == troops[index].transform.position.x) {
-				if (row - 2 == troops[index].transform.position.z) {
-					ExplosionEffect.transform.position = new Vector3(column, 1f, row - 2);
+				if (row - RowOffset == troops[index].transform.position.z) {
+					ExplosionEffect.transform.position = new Vector3(column, 1f, row - RowOffset);
 					ExplosionEffect.particleSystem.Play();
 					Destroy(troops[index]);
 					SoundEffectTwo.Play();
