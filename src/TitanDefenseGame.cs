@@ -249,8 +249,8 @@ public class TitanDefenseGame : MonoBehaviour
 		GameObject[] objects = GameObject.FindGameObjectsWithTag("swo");
 		int index = 0;
 		while (index < objects.Length) {
-			if (!(objects[index].transform.position.x >= 10f)) {
-				if (!(objects[index].transform.position.z < 0)) {
+			if (objects[index].transform.position.x < 10f) {
+				if (objects[index].transform.position.z >= 0) {
 					Destroy(objects[index]);
 				}
 			}
@@ -278,7 +278,7 @@ public class TitanDefenseGame : MonoBehaviour
 		objects = GameObject.FindGameObjectsWithTag("ene");
 		index = 0;
 		while (index < objects.Length) {
-			if (!(objects[index].transform.position.x >= 10f)) {
+			if (objects[index].transform.position.x < 10f) {
 				Destroy(objects[index]);
 			}
 			index++;
@@ -552,12 +552,12 @@ public class TitanDefenseGame : MonoBehaviour
 		int enemy;
 		for (enemy = 1; enemy < 30; enemy++) {
 			distance = Mathf.Sqrt((tileX - EnemyX[enemy] / 10) * (tileX - EnemyX[enemy] / 10) + (tileZ - EnemyZ[enemy] / 10) * (tileZ - EnemyZ[enemy] / 10));
-			if (EnemyType[enemy] > 0 && EnemyHp[enemy] > 0 && !(distance >= nearestDistance) && !(distance >= maxDistance)) {
+			if (EnemyType[enemy] > 0 && EnemyHp[enemy] > 0 && distance < nearestDistance && distance < maxDistance) {
 				nearestDistance = distance;
 				nearestEnemy = enemy;
 			}
 		}
-		if (!(nearestDistance <= maxDistance)) {
+		if (nearestDistance > maxDistance) {
 			nearestEnemy = -1;
 		}
 		return nearestEnemy;
@@ -581,7 +581,7 @@ public class TitanDefenseGame : MonoBehaviour
 				CurrentLevel = 0;
 				return;
 			}
-			if (!(Input.mousePosition.y <= ScreenHeight * 1.95f) && !(Input.mousePosition.x <= ScreenWidth * 1.9f) && UpgradeMode == 0) {
+			if (Input.mousePosition.y > ScreenHeight * 1.95f && Input.mousePosition.x > ScreenWidth * 1.9f && UpgradeMode == 0) {
 				ShowPurchasePanel = 1;
 			} else if (CurrentLevel > 0 || UpgradeMode > 0) {
 				ray = Camera.main.ScreenPointToRay(Input.mousePosition);
@@ -592,12 +592,12 @@ public class TitanDefenseGame : MonoBehaviour
 					TouchZ = MouseHit.point.z;
 					MonoBehaviour.print("ray:" + UnityBuiltins.parseInt(TouchX + 1.5f) + "," + UnityBuiltins.parseInt(TouchZ) + " " + TouchX + "," + TouchZ);
 					TouchX = UnityBuiltins.parseInt(TouchX + 1.5f);
-					if (SelectedTroopType == 0 && !(TouchZ >= -3f)) {
+					if (SelectedTroopType == 0 && TouchZ < -3f) {
 						MonoBehaviour.print("sl:" + UnityBuiltins.parseInt(TouchX) + " " + TroopCooldown[SelectedTroopType]);
 						if (GameState == -1) {
 							return;
 						}
-						if (TroopCooldown[(int)TouchX] > 0 || !(TouchX <= StageTroopUnlocks[CurrentLevel])) {
+						if (TroopCooldown[(int)TouchX] > 0 || TouchX > StageTroopUnlocks[CurrentLevel]) {
 							SoundEffectSix.Play();
 							return;
 						}
@@ -610,7 +610,7 @@ public class TitanDefenseGame : MonoBehaviour
 						TouchX = UnityBuiltins.parseInt(MouseHit.point.x + 0.5f);
 						TouchZ = UnityBuiltins.parseInt(MouseHit.point.z + 0.5f);
 						MonoBehaviour.print("mov:" + TouchX + "," + TouchZ);
-						if (!(TouchX < 0) && !(TouchZ < 0) && !(TouchX > 8) && !(TouchZ > 10) && TroopGrid[(int)TouchZ + RowOffset, (int)TouchX] > 0) {
+						if (TouchX >= 0 && TouchZ >= 0 && TouchX <= 8 && TouchZ <= 10 && TroopGrid[(int)TouchZ + RowOffset, (int)TouchX] > 0) {
 							if (TroopGridState[(int)TouchZ, (int)TouchX] == 0 || TroopGridState[(int)TouchZ, (int)TouchX] > 10) {
 								SelectedTroopType = TroopGrid[(int)TouchZ + RowOffset, (int)TouchX];
 								SpawnGridTiles();
@@ -630,7 +630,7 @@ public class TitanDefenseGame : MonoBehaviour
 			if (UpgradeMode > 0) {
 				return;
 			}
-			if (Dollars < TroopCost[SelectedTroopType] || TouchX < 1f || TouchX > 6f || TouchZ < -1f || TouchZ >= 11f || TroopGrid[(int)(TouchZ + 0.5f + RowOffset), (int)(TouchX + 0.5f)] > 0 || CurrentLevel <= 10 && (TouchX <= 1f || !(TouchX < 6f))) {
+			if (Dollars < TroopCost[SelectedTroopType] || TouchX < 1f || TouchX > 6f || TouchZ < -1f || TouchZ >= 11f || TroopGrid[(int)(TouchZ + 0.5f + RowOffset), (int)(TouchX + 0.5f)] > 0 || CurrentLevel <= 10 && (TouchX <= 1f || TouchX >= 6f)) {
 				rejectReason = 1;
 			}
 			if (CurrentLevel == 1 && WaveNumber == 1) {
@@ -687,7 +687,7 @@ public class TitanDefenseGame : MonoBehaviour
 			if (Physics.Raycast(ray, out MouseHit, 100f)) {
 				TouchX = MouseHit.point.x;
 				TouchZ = MouseHit.point.z + 0.5f;
-				if (!(TouchZ <= 0f)) {
+				if (TouchZ > 0f) {
 					TouchX = UnityBuiltins.parseInt(TouchX + 0.5f);
 					TouchZ = UnityBuiltins.parseInt(TouchZ + 0.5f);
 				}
@@ -703,7 +703,7 @@ public class TitanDefenseGame : MonoBehaviour
 				cursorPosition = CursorMarker.position;
 				cursorPosition.z = TouchZ;
 				CursorMarker.position = cursorPosition;
-				if (TouchX < 0f || !(TouchZ + 0.5f >= 0f)) {
+				if (TouchX < 0f || TouchZ + 0.5f < 0f) {
 					CursorMarker.renderer.material.color = new Color(1f, 0f, 0f, 0.5f);
 				} else if (TroopGrid[(int)(TouchZ + 0.5f + RowOffset), (int)(TouchX + 0.5f)] > 0) {
 					CursorMarker.renderer.material.color = new Color(1f, 0f, 0f, 0.5f);
@@ -712,11 +712,11 @@ public class TitanDefenseGame : MonoBehaviour
 					CursorMarker.renderer.material.color = new Color(0f, 0f, 1f, 0.5f);
 				}
 				if (CurrentLevel <= 10) {
-					if (TouchX <= 1f || !(TouchX < 6f)) {
+					if (TouchX <= 1f || TouchX >= 6f) {
 						CursorMarker.renderer.material.color = new Color(1f, 0f, 0f, 0.5f);
 					}
 				}
-				if (TouchX <= 0f || TouchX >= 7f || !(TouchZ < 11f)) {
+				if (TouchX <= 0f || TouchX >= 7f || TouchZ >= 11f) {
 					CursorMarker.renderer.material.color = new Color(1f, 0f, 0f, 0.5f);
 				}
 			}
@@ -747,7 +747,7 @@ public class TitanDefenseGame : MonoBehaviour
 
 	public virtual int GetTroopAt (int row, int column)
 	{
-		if (!(row < 0) && !(row > 20)) {
+		if (row >= 0 && row <= 20) {
 			return TroopGrid[row, column];
 		} else {
 			return 0;
@@ -823,7 +823,7 @@ public class TitanDefenseGame : MonoBehaviour
 		GameObject[] arrows;
 		int arrowIndex;
 		int index;
-		if (!(ShakeAmount <= 0f)) {
+		if (ShakeAmount > 0f) {
 			ShakeAmount = ShakeAmount - 0.01f;
 			Vector3 cameraPosition = Camera.main.transform.position;
 			cameraPosition.x = 3.5f + UnityEngine.Random.Range(-ShakeAmount, ShakeAmount);
@@ -847,8 +847,8 @@ public class TitanDefenseGame : MonoBehaviour
 		enemy = 1;
 		while (enemy < 30) {
 			if (EnemyType[enemy] > 0) {
-				if (GetTroopAt((int)(EnemyZ[enemy] / 10 + RowOffset), (int)(EnemyX[enemy] / 10)) == 0 && !(EnemyZ[enemy] <= 0)) {
-					if (!(CurrentLevel == 1 && WaveNumber == 1 && !(EnemyZ[enemy] >= 90) && TroopGrid[7, 4] == 0)) {
+				if (GetTroopAt((int)(EnemyZ[enemy] / 10 + RowOffset), (int)(EnemyX[enemy] / 10)) == 0 && EnemyZ[enemy] > 0) {
+					if (!(CurrentLevel == 1 && WaveNumber == 1 && EnemyZ[enemy] < 90 && TroopGrid[7, 4] == 0)) {
 						EnemyZ[enemy] = EnemyZ[enemy] - FrameTick / 10f;
 					}
 					if (EnemyType[enemy] == 2) {
@@ -867,7 +867,7 @@ public class TitanDefenseGame : MonoBehaviour
 							EnemyAttackCooldown[enemy] = 100;
 						}
 						EnemyTitans[enemy].animation.Play("att");
-						if (!(EnemyZ[enemy] > 0f)) {
+						if (EnemyZ[enemy] <= 0f) {
 							ShakeAmount = 0.3f;
 							CastleHp -= EnemyAttackDamage[EnemyType[enemy]];
 							MonoBehaviour.print("cas <-- " + CastleHp);
@@ -962,7 +962,7 @@ public class TitanDefenseGame : MonoBehaviour
 					else {
 						enemy = 1;
 						while (enemy <= 30) {
-							if (!(Mathf.Abs(EnemyX[enemy] / 10 - column) >= 1f) && !(Mathf.Abs(EnemyZ[enemy] / 10 + RowOffset - row) > TroopRange[TroopGrid[row, column]]) && EnemyHp[enemy] > 0 && TroopGrid[row, column] != 4) {
+							if (Mathf.Abs(EnemyX[enemy] / 10 - column) < 1f && Mathf.Abs(EnemyZ[enemy] / 10 + RowOffset - row) <= TroopRange[TroopGrid[row, column]] && EnemyHp[enemy] > 0 && TroopGrid[row, column] != 4) {
 								SoundEffectFive.Play();
 								AttackCooldownGrid[row, column] = 100;
 								EnemyHp[enemy] = EnemyHp[enemy] - ScaleByLevel(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]);
@@ -994,14 +994,14 @@ public class TitanDefenseGame : MonoBehaviour
 			Vector3 arrowPosition = arrows[arrowIndex].transform.position;
 			arrowPosition.z = arrows[arrowIndex].transform.position.z + 0.2f;
 			arrows[arrowIndex].transform.position = arrowPosition;
-			if (!(arrows[arrowIndex].transform.position.z <= 10f)) {
+			if (arrows[arrowIndex].transform.position.z > 10f) {
 				HasArrowHit = 1;
 			}
 			arrowColumn = (int)arrows[arrowIndex].transform.position.x;
 			arrowRow = (int)arrows[arrowIndex].transform.position.z;
 			enemy = 1;
 			while (enemy <= 30) {
-				if (!(Mathf.Abs(EnemyX[enemy] / 10 - arrowColumn) >= 1f) && !(Mathf.Abs(EnemyZ[enemy] / 10 + RowOffset - arrowRow) > 2f) && EnemyHp[enemy] > 0) {
+				if (Mathf.Abs(EnemyX[enemy] / 10 - arrowColumn) < 1f && Mathf.Abs(EnemyZ[enemy] / 10 + RowOffset - arrowRow) <= 2f && EnemyHp[enemy] > 0) {
 					AttackCooldownGrid[arrowRow, arrowColumn] = 100;
 					HasArrowHit = 1;
 					EnemyHp[enemy] = EnemyHp[enemy] - ScaleByLevel(8, TroopLevels[6]);
@@ -1025,28 +1025,28 @@ public class TitanDefenseGame : MonoBehaviour
 				TroopCooldown[index] = TroopCooldown[index] - 1;
 			}
 		}
-		if (!(MessageY <= -0.3f) && GameTimer > 0) {
+		if (MessageY > -0.3f && GameTimer > 0) {
 			MessageY -= Time.deltaTime;
 		}
-		if (!(ScrollVelocity >= 0f)) {
+		if (ScrollVelocity < 0f) {
 			ScrollVelocity = ScrollVelocity + 2f;
-			if (!(ScrollVelocity < 0f)) {
+			if (ScrollVelocity >= 0f) {
 				ScrollVelocity = 0f;
 			}
 		}
-		if (!(ScrollVelocity <= 0f)) {
+		if (ScrollVelocity > 0f) {
 			ScrollVelocity = ScrollVelocity - 2f;
-			if (!(ScrollVelocity > 0f)) {
+			if (ScrollVelocity <= 0f) {
 				ScrollVelocity = 0f;
 			}
 		}
 		if (IsDragging == 0) {
 			ScrollY = ScrollY + ScrollVelocity;
 		}
-		if (!(BaseScrollY + ScrollY <= 300f)) {
+		if (BaseScrollY + ScrollY > 300f) {
 			ScrollY = -BaseScrollY + 300f;
 		}
-		if (!(BaseScrollY + ScrollY >= -800 * Screen.height / 320)) {
+		if (BaseScrollY + ScrollY < -800 * Screen.height / 320) {
 			ScrollY = -800 * Screen.height / 320 - BaseScrollY;
 		}
 	}
@@ -1081,7 +1081,7 @@ public class TitanDefenseGame : MonoBehaviour
 		index = 0;
 		while (index < enemies.Length) {
 			if (enemies[index].name == "ene" + enemy) {
-				if (!(enemies[index].transform.position.x >= 10f)) {
+				if (enemies[index].transform.position.x < 10f) {
 					SoundEffectOne.Play();
 					Destroy(enemies[index]);
 					EnemyType[enemy] = 0;
@@ -1168,7 +1168,7 @@ public class TitanDefenseGame : MonoBehaviour
 			GUI.DrawTexture(new Rect(ScreenWidth * 0.35f, ScreenHeight * 0.82f, ScreenWidth * (CastleHp * 0.3f / ScaleByLevel(1000, TroopLevels[0])), ScreenHeight * 0.02f), HealthBarFill);
 			GUI.DrawTexture(new Rect(ScreenWidth * 0.34f, ScreenHeight * 0.82f, ScreenWidth * 0.32f, ScreenHeight * 0.02f), HealthBarFrame);
 			GUI.Label(new Rect(ScreenWidth * 0.4f, ScreenHeight * 0.82f, ScreenWidth * 0.32f, ScreenHeight * 0.04f), "City Wall " + CastleHp);
-			if (!(WaveProgress >= 0.4f * WaveNumber / MaxWaves)) {
+			if (WaveProgress < 0.4f * WaveNumber / MaxWaves) {
 				WaveProgress += 0.001f;
 			}
 			GUI.DrawTexture(new Rect(ScreenWidth * (0.7f - WaveProgress), ScreenWidth * 0.01f, ScreenWidth * 0.08f, ScreenWidth * 0.08f), WaveProgressIcon);
@@ -1258,7 +1258,7 @@ public class TitanDefenseGame : MonoBehaviour
 						if (troopIndex <= StageTroopUnlocks[HighestLevel]) {
 							GUI.Label(new Rect(ScreenWidth * 0.16f - 2, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.05f - 2, ScreenWidth * 0.2f + 4, ScreenWidth * 0.2f + 4), TroopPortraits[troopIndex]);
 							if (GUI.Button(new Rect(ScreenWidth * 0.35f, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.25f, ScreenWidth * 0.3f, ScreenWidth * 0.1f), "  " + (TroopCost[troopIndex] * 10 * Mathf.Pow(2, TroopLevels[troopIndex] - 1)) + "  ")) {
-								if (!(Gold >= TroopCost[troopIndex] * 10 * Mathf.Pow(2, TroopLevels[troopIndex] - 1))) {
+								if (Gold < TroopCost[troopIndex] * 10 * Mathf.Pow(2, TroopLevels[troopIndex] - 1)) {
 									ShowGoldPrompt = 1;
 								}
 								else {
@@ -1335,7 +1335,7 @@ public class TitanDefenseGame : MonoBehaviour
 						ScrollY = 300f;
 					}
 					soundIcon = null;
-					if (!(SoundVolume <= 0f)) {
+					if (SoundVolume > 0f) {
 						soundIcon = SoundOnIcon;
 					}
 					else {
@@ -1427,11 +1427,11 @@ public class TitanDefenseGame : MonoBehaviour
 				pulse = Time.time % 1f;
 				if (CurrentLevel == 1 && WaveNumber == 1 && TroopGrid[7, 4] == 0) {
 					Vector3 hintPosition;
-					if (!(pulse >= 0.2f)) {
+					if (pulse < 0.2f) {
 						hintPosition = Camera.main.WorldToScreenPoint(new Vector3(-0.5f, 0f, -3f));
 						GUI.DrawTexture(new Rect(hintPosition.x, ScreenHeight * (0.8f + pulse / 10), ScreenWidth / 8f, ScreenWidth / 8f), ArrowImage);
 					}
-					else if (!(pulse >= 0.7f)) {
+					else if (pulse < 0.7f) {
 						hintPosition = Camera.main.WorldToScreenPoint(new Vector3(pulse * 5, 0f, 9f - pulse * 11));
 						GUI.DrawTexture(new Rect(hintPosition.x, hintPosition.y, ScreenWidth / 8f, ScreenWidth / 8f), ArrowImage);
 					}
@@ -1439,7 +1439,7 @@ public class TitanDefenseGame : MonoBehaviour
 						hintPosition = Camera.main.WorldToScreenPoint(new Vector3(3.5f, 0f, -3f));
 						GUI.DrawTexture(new Rect(hintPosition.x, ScreenHeight * (0.35f - pulse / 10), ScreenWidth / 8f, ScreenWidth / 8f), ArrowImage);
 					}
-					if (!(pulse % 0.3f >= 0.2f)) {
+					if (pulse % 0.3f < 0.2f) {
 						GUI.DrawTexture(new Rect(ScreenWidth * 0.5f, ScreenHeight * 0.36f, ScreenWidth / 9f, ScreenWidth / 9f), TroopFrameImage);
 					}
 					GUI.Button(new Rect(ScreenWidth * 0.65f, ScreenHeight * 0.32f, ScreenWidth / 4f, ScreenWidth / 4f), ((UseJapanese != 0) ? "部隊配備\n←ここに\nドラッグ" : "Drag\nto\nhere"));
@@ -1447,7 +1447,7 @@ public class TitanDefenseGame : MonoBehaviour
 				GUI.skin = skin;
 				GUI.skin.label.fontSize = 60;
 				GUI.color = new Color(1f, 0f, 0f);
-				if (!(MessageY <= 0.3f) && !(MessageY >= 0.7f)) {
+				if (MessageY > 0.3f && MessageY < 0.7f) {
 					GUI.Label(new Rect(0, ScreenHeight * (0.4f + MessageY / 10), ScreenWidth * 1f, ScreenHeight * 0.2f), MessageText);
 				}
 				else {
