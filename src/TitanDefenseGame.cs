@@ -410,7 +410,7 @@ public class TitanDefenseGame : MonoBehaviour
 				if (wave <= 5 && enemyCode == 5) {
 					enemyCode = 3;
 				}
-				WaveData = WaveData + string.Empty + EnemyTypeCodes.Substring(enemyCode, 1);
+				WaveData = WaveData + EnemyTypeCodes.Substring(enemyCode, 1);
 			}
 			WaveData = WaveData + ",";
 		}
@@ -472,7 +472,7 @@ public class TitanDefenseGame : MonoBehaviour
 			PopupMessage = ((UseJapanese != 0) ? "新たな巨人\n\n「超巨人」\n\n前半最強の巨人\n総員配備して撃退せよ" : ("New Titan\n\n'" + EnglishEnemyNames[10] + "'"));
 		}
 		if (CurrentLevel > 0 && StageTroopUnlocks[CurrentLevel] != StageTroopUnlocks[CurrentLevel - 1]) {
-			PopupMessage = ((UseJapanese != 0) ? ("新部隊解放\n\n「" + (string)JapaneseTroopNames[StageTroopUnlocks[CurrentLevel]] + "」\n\n" + (string)JapaneseTroopDescriptions[StageTroopUnlocks[CurrentLevel]]) : ("Unlocked Troop\n\n" + (string)EnglishTroopNames[StageTroopUnlocks[CurrentLevel]]));
+			PopupMessage = ((UseJapanese != 0) ? ("新部隊解放\n\n「" + JapaneseTroopNames[StageTroopUnlocks[CurrentLevel]] + "」\n\n" + JapaneseTroopDescriptions[StageTroopUnlocks[CurrentLevel]]) : ("Unlocked Troop\n\n" + EnglishTroopNames[StageTroopUnlocks[CurrentLevel]]));
 		}
 	}
 
@@ -485,7 +485,7 @@ public class TitanDefenseGame : MonoBehaviour
 
 		int index;
 		for (index = 0; index <= 9; ++index) {
-			PlayerPrefs.SetInt("wl" + string.Empty + index, TroopLevels[index]);
+			PlayerPrefs.SetInt("wl" + index, TroopLevels[index]);
 		}
 	}
 	
@@ -924,7 +924,6 @@ public class TitanDefenseGame : MonoBehaviour
 			}
 			++enemy;
 		}
-		arrow = null;
 		int row;
 		row = 0;
 		while (row < GridDepth) {
@@ -1145,9 +1144,8 @@ public class TitanDefenseGame : MonoBehaviour
 				token = string.Empty;
 			}
 			else {
-				string head = RemainingWaveData.Substring(0, separator);
+				token = RemainingWaveData.Substring(0, separator);
 				RemainingWaveData = RemainingWaveData.Substring(separator + 1);
-				token = head;
 			}
 		}
 		return token;
@@ -1271,11 +1269,11 @@ public class TitanDefenseGame : MonoBehaviour
 							GUI.DrawTexture(new Rect(ScreenWidth * 0.38f, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.26f, ScreenWidth * 0.05f, ScreenWidth * 0.05f), GoldIcon);
 							if (UseJapanese == 0) {
 								GUI.Label(new Rect(ScreenWidth * 0.4f, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.02f, ScreenWidth * 0.4f, ScreenHeight * 0.32f), EnglishTroopNames[troopIndex] + "\nLevel " + TroopLevels[troopIndex] + " → " + (TroopLevels[troopIndex] + 1) + "\n\nHitPoints\nDamagePerSecond\nAttackRange\n");
-								GUI.Label(new Rect(ScreenWidth * 0.7f, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.02f, ScreenWidth * 0.45f, ScreenHeight * 0.32f), "\n\n\n" + (string)EnglishTroopDescriptions[troopIndex]);
+								GUI.Label(new Rect(ScreenWidth * 0.7f, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.02f, ScreenWidth * 0.45f, ScreenHeight * 0.32f), "\n\n\n" + EnglishTroopDescriptions[troopIndex]);
 							}
 							else {
 								GUI.Label(new Rect(ScreenWidth * 0.4f, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.02f, ScreenWidth * 0.4f, ScreenHeight * 0.32f), JapaneseTroopNames[troopIndex] + "\nLevel " + TroopLevels[troopIndex] + " → " + (TroopLevels[troopIndex] + 1));
-								GUI.Label(new Rect(ScreenWidth * 0.4f, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.02f, ScreenWidth * 0.45f, ScreenHeight * 0.32f), "\n\n\n" + (string)JapaneseTroopDescriptions[troopIndex]);
+								GUI.Label(new Rect(ScreenWidth * 0.4f, ScreenHeight * troopIndex / 3 + BaseScrollY + ScrollY + ScreenHeight * 0.02f, ScreenWidth * 0.45f, ScreenHeight * 0.32f), "\n\n\n" + JapaneseTroopDescriptions[troopIndex]);
 							}
 							GUI.skin.label.fontSize = 16;
 						}
@@ -1334,7 +1332,6 @@ public class TitanDefenseGame : MonoBehaviour
 						GameTimer = 1;
 						ScrollY = 300f;
 					}
-					soundIcon = null;
 					if (SoundVolume > 0f) {
 						soundIcon = SoundOnIcon;
 					}
