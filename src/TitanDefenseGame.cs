@@ -343,7 +343,7 @@ public class TitanDefenseGame : MonoBehaviour
 		int enemyCode = 0;
 		string wave = NextWaveToken();
 		EnemiesRemaining = wave.Length;
-		MonoBehaviour.print("s2:" + wave);
+		print("s2:" + wave);
 		if (WaveNumber == MaxWaves) {
 			MessageText = "Final Wave!";
 			MessageY = 1.1f;
@@ -353,7 +353,7 @@ public class TitanDefenseGame : MonoBehaviour
 		int slot;
 		for (slot = 1; slot <= EnemiesRemaining; slot++) {
 			enemyCode = EnemyTypeCodes.IndexOf(wave.Substring(slot - 1, 1));
-			MonoBehaviour.print("ee" + slot + ":" + enemyCode);
+			print("ee" + slot + ":" + enemyCode);
 			EnemyTitans[slot] = (Transform)Instantiate(EnemyPrefabs[enemyCode], EnemyPrefabs[enemyCode].transform.position, EnemyPrefabs[enemyCode].transform.rotation);
 			EnemyTitans[slot].name = "ene" + slot;
 			EnemyType[slot] = enemyCode;
@@ -367,7 +367,7 @@ public class TitanDefenseGame : MonoBehaviour
 				EnemyX[slot] = 40f;
 			}
 			EnemyZ[slot] = (10 + slot / 2f) * 10;
-			MonoBehaviour.print("set" + slot + ":" + EnemyHp[slot] + " " + EnemyMaxHp[enemyCode]);
+			print("set" + slot + ":" + EnemyHp[slot] + " " + EnemyMaxHp[enemyCode]);
 		}
 	}
 
@@ -426,7 +426,7 @@ public class TitanDefenseGame : MonoBehaviour
 		if (CurrentLevel == 7) {
 			WaveData = "10,4,23,21,311,111,1311,1213,32111,23411,211413121141,";
 		}
-		MonoBehaviour.print(WaveNumber + ":" + WaveData);
+		print(WaveNumber + ":" + WaveData);
 		RemainingWaveData = WaveData;
 		WaveNumber = 1;
 		MaxWaves = NextWaveCount();
@@ -590,10 +590,10 @@ public class TitanDefenseGame : MonoBehaviour
 					IsDragging = 1;
 					TouchX = MouseHit.point.x;
 					TouchZ = MouseHit.point.z;
-					MonoBehaviour.print("ray:" + UnityBuiltins.parseInt(TouchX + 1.5f) + "," + UnityBuiltins.parseInt(TouchZ) + " " + TouchX + "," + TouchZ);
+					print("ray:" + UnityBuiltins.parseInt(TouchX + 1.5f) + "," + UnityBuiltins.parseInt(TouchZ) + " " + TouchX + "," + TouchZ);
 					TouchX = UnityBuiltins.parseInt(TouchX + 1.5f);
 					if (SelectedTroopType == 0 && TouchZ < -3f) {
-						MonoBehaviour.print("sl:" + UnityBuiltins.parseInt(TouchX) + " " + TroopCooldown[SelectedTroopType]);
+						print("sl:" + UnityBuiltins.parseInt(TouchX) + " " + TroopCooldown[SelectedTroopType]);
 						if (GameState == -1) {
 							return;
 						}
@@ -609,7 +609,7 @@ public class TitanDefenseGame : MonoBehaviour
 					else {
 						TouchX = UnityBuiltins.parseInt(MouseHit.point.x + 0.5f);
 						TouchZ = UnityBuiltins.parseInt(MouseHit.point.z + 0.5f);
-						MonoBehaviour.print("mov:" + TouchX + "," + TouchZ);
+						print("mov:" + TouchX + "," + TouchZ);
 						if (TouchX >= 0 && TouchZ >= 0 && TouchX <= 8 && TouchZ <= 10 && TroopGrid[(int)TouchZ + RowOffset, (int)TouchX] > 0) {
 							if (TroopGridState[(int)TouchZ, (int)TouchX] == 0 || TroopGridState[(int)TouchZ, (int)TouchX] > 10) {
 								SelectedTroopType = TroopGrid[(int)TouchZ + RowOffset, (int)TouchX];
@@ -624,7 +624,7 @@ public class TitanDefenseGame : MonoBehaviour
 			}
 		}
 		if (GameTimer > 0 && Input.GetMouseButtonUp(0)) {
-			MonoBehaviour.print("up:" + TouchZ);
+			print("up:" + TouchZ);
 			IsDragging = 0;
 			ClearGridTiles();
 			if (UpgradeMode > 0) {
@@ -653,7 +653,7 @@ public class TitanDefenseGame : MonoBehaviour
 				hiddenTroop.x = -99f;
 				DraggedTroop.position = hiddenTroop;
 			} else if (SelectedTroopType == 9) {
-				MonoBehaviour.print("remove:" + (TouchX + 0.5f) + "," + (TouchZ + 0.5f));
+				print("remove:" + (TouchX + 0.5f) + "," + (TouchZ + 0.5f));
 				Vector3 removedCursor = CursorMarker.position;
 				removedCursor.x = -99f;
 				CursorMarker.position = removedCursor;
@@ -736,7 +736,7 @@ public class TitanDefenseGame : MonoBehaviour
 		if (TroopGrid[row, column] == 0) {
 			return;
 		}
-		MonoBehaviour.print("dm: " + TroopHpGrid[row, column] + "  " + column + "," + (row - RowOffset));
+		print("dm: " + TroopHpGrid[row, column] + "  " + column + "," + (row - RowOffset));
 		Instantiate(HitParticles, new Vector3(column, 1f, row - RowOffset), HitParticles.transform.rotation);
 		TroopHpGrid[row, column] = TroopHpGrid[row, column] - EnemyAttackDamage[EnemyType[enemy]];
 		if (TroopHpGrid[row, column] < 0) {
@@ -870,7 +870,7 @@ public class TitanDefenseGame : MonoBehaviour
 						if (EnemyZ[enemy] <= 0f) {
 							ShakeAmount = 0.3f;
 							CastleHp -= EnemyAttackDamage[EnemyType[enemy]];
-							MonoBehaviour.print("cas <-- " + CastleHp);
+							print("cas <-- " + CastleHp);
 							if (CastleHp <= 0) {
 								ClearBoard();
 								GameObject.Find("def").audio.Stop();
@@ -945,7 +945,7 @@ public class TitanDefenseGame : MonoBehaviour
 						if (enemy >= 0) {
 							AttackCooldownGrid[row, column] = 99;
 							EnemyHp[enemy] = EnemyHp[enemy] - TroopAttack[TroopGrid[row, column]];
-							MonoBehaviour.print("mob:" + TroopGrid[row, column] + " x:" + column + " z:" + row + " e:" + enemy + " eh:" + EnemyHp[enemy]);
+							print("mob:" + TroopGrid[row, column] + " x:" + column + " z:" + row + " e:" + enemy + " eh:" + EnemyHp[enemy]);
 							GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.animation.Play("att");
 							Vector3 troopPosition = GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.position;
 							troopPosition.x = EnemyX[enemy] / 10f;
@@ -965,7 +965,7 @@ public class TitanDefenseGame : MonoBehaviour
 								SoundEffectFive.Play();
 								AttackCooldownGrid[row, column] = 100;
 								EnemyHp[enemy] = EnemyHp[enemy] - ScaleByLevel(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]);
-								MonoBehaviour.print("at -->" + TroopGrid[row, column] + " x:" + column + " z:" + row + " e:" + enemy + " dm:" + ScaleByLevel(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]) + " eh:" + EnemyHp[enemy]);
+								print("at -->" + TroopGrid[row, column] + " x:" + column + " z:" + row + " e:" + enemy + " dm:" + ScaleByLevel(TroopAttack[TroopGrid[row, column]], TroopLevels[TroopGrid[row, column]]) + " eh:" + EnemyHp[enemy]);
 								GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.animation.Play("att");
 								if (EnemyHp[enemy] <= 0) {
 									KillEnemy(enemy);
@@ -978,7 +978,7 @@ public class TitanDefenseGame : MonoBehaviour
 				if (AttackCooldownGrid[row, column] > 0) {
 					AttackCooldownGrid[row, column] = AttackCooldownGrid[row, column] - 1;
 					if (AttackCooldownGrid[row, column] == 50 && TroopGrid[row, column] == 8) {
-						MonoBehaviour.print("ret:");
+						print("ret:");
 						GameObject.Find("swo" + column + "," + (row - RowOffset) + ",").transform.position = new Vector3(column, 0f, row - RowOffset);
 					}
 				}
@@ -1004,7 +1004,7 @@ public class TitanDefenseGame : MonoBehaviour
 					AttackCooldownGrid[arrowRow, arrowColumn] = 100;
 					HasArrowHit = 1;
 					EnemyHp[enemy] = EnemyHp[enemy] - ScaleByLevel(8, TroopLevels[6]);
-					MonoBehaviour.print("arr:" + TroopGrid[arrowRow, arrowColumn] + " x:" + arrowColumn + " z:" + arrowRow + " e:" + enemy + " eh:" + EnemyHp[enemy]);
+					print("arr:" + TroopGrid[arrowRow, arrowColumn] + " x:" + arrowColumn + " z:" + arrowRow + " e:" + enemy + " eh:" + EnemyHp[enemy]);
 					if (EnemyHp[enemy] <= 0) {
 						KillEnemy(enemy);
 					}
@@ -1052,7 +1052,7 @@ public class TitanDefenseGame : MonoBehaviour
 
 	public virtual void RemoveTroopAt (int column, int row)
 	{
-		MonoBehaviour.print("del:" + column + "," + row);
+		print("del:" + column + "," + row);
 		GameObject[] troops = GameObject.FindGameObjectsWithTag("swo");
 		int index;
 		index = 0;
@@ -1071,7 +1071,7 @@ public class TitanDefenseGame : MonoBehaviour
 
 	public virtual void KillEnemy (int enemy)
 	{
-		MonoBehaviour.print("dele:" + enemy);
+		print("dele:" + enemy);
 		ExplosionEffect.transform.position = new Vector3(EnemyX[enemy] / 10, 1f, EnemyZ[enemy] / 10);
 		ExplosionEffect.particleSystem.Play();
 		Dollars = Dollars + 25 + EnemyMaxHp[EnemyType[enemy]] / 5;
